@@ -122,7 +122,7 @@ namespace RenvaRel.Framework {
 				// See MS Knowledge Base article 180548 for explanation.
 				try {
 					// Failure here is ignored on purpose, and LogonUser is still attempted.
-					EnableProcessPrivilege("SE_TCB_NAME");
+					EnableProcessPrivilege("SeTcbPrivilege");
 				} catch {
 				}
 
