@@ -153,7 +153,7 @@ namespace RenvaRel.Framework {
 		#endregion
 
 		#region Private Methods
-		private static void EnableProcessPrivilege(String privelage) {
+		private static void EnableProcessPrivilege(String privilege) {
 			IntPtr processToken = IntPtr.Zero;
 			Boolean returnedVal;
 
@@ -165,7 +165,7 @@ namespace RenvaRel.Framework {
 					throw new Win32Exception(Marshal.GetLastWin32Error());
 
 				LUID luid = new LUID();
-				returnedVal = LookupPrivilegeValue("", privelage, ref luid);
+				returnedVal = LookupPrivilegeValue("", privilege, ref luid);
 				if(!returnedVal)
 					throw new Win32Exception(Marshal.GetLastWin32Error());
 
