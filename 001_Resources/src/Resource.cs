@@ -7,7 +7,7 @@ using System.Resources;
 namespace Resources
 {
 	/// <summary>
-	/// Resouces.
+	/// Resources.
 	/// </summary>
 	public class Resource
 	{
@@ -18,7 +18,7 @@ namespace Resources
 		private static Icon _ApplicationIcon;
 
 		//----- Constructor
-		// Prevent instanciation.
+		// Prevent instantiation.
 		private Resource ()
 		{
 
